@@ -136,6 +136,7 @@ public class Leader : MonoBehaviour
 		trailBackMaterial = MaterialManager.GetMaterialWithColour(details.dominoPrefab.back.sharedMaterial, color);
 		_lastDropTime = Time.time;
 		_rotationControl = rotationStiffness;
+		Instantiate(details.removalFeedbackPrefab).leader = this;
 	}
 
 	void FixedUpdate()

@@ -31,7 +31,6 @@ public class RemovalFeedback : MonoBehaviour
 			return;
 		}
 
-		// Once shown, zombie feedback stays on; it is never turned off again here.
 		if (leader.player.state == Player.PlayerState.zombie)
 		{
 			zombieFeedback.enabled = true;
@@ -39,7 +38,9 @@ public class RemovalFeedback : MonoBehaviour
 		}
 		else
 		{
+			zombieFeedback.enabled = false;
 			bar.enabled = true;
+			remainingFraction = Mathf.Clamp01(1 - (leader.GetEliminationTime() - leader.player.input.lastActiveTime) / 10);
 			_barMaterial.SetFloat(_remainingID, remainingFraction);
 		}
 
