@@ -253,12 +253,12 @@ public class GameStateManager : MonoBehaviour
         if (zoom.zoomTarget != null)
         {
             zoom.zoomTarget = null;
-            StartCoroutine(WipeAway());
+            _wipeCoroutine = StartCoroutine(WipeAway());
             yield return new WaitForSeconds(1.0f);
         }
         else
         {
-            StartCoroutine(WipeAway());
+            _wipeCoroutine = StartCoroutine(WipeAway());
         }
         yield return new WaitForSeconds(1.0f);
         _resetCoroutine = null;
