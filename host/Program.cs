@@ -83,6 +83,11 @@ public static class Program
                 var status = !leader.isPlaying ? "out" : leader.transform.Find("Pusher").gameObject.activeSelf ? "playing" : "stunned";
                 text += $": {leader.gameObject.name} at {leader.transform.position} {status}, trail " +
                     string.Join(" ", Enum.GetValues<Domino.DominoState>().Select(s => trail.Count(d => d.state == s) + " " + s));
+                var feedback = FeedbackRegistry.Of(leader);
+                if (feedback != null)
+                {
+                    text += feedback.zombieFeedback.enabled ? ", zombie marker" : FormattableString.Invariant($", idle bar {feedback.remainingFraction:0.00}");
+                }
             }
             output.WriteLine(text);
         }

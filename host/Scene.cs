@@ -87,6 +87,8 @@ public class Scene
         details.dominoPrefab.back = Blank(Make("Back", Vector3.up, domino), "Domino back");
         var feedback = Make("Removal feedback", Vector3.zero);
         details.removalFeedbackPrefab = feedback.AddComponent<RemovalFeedback>();
+        feedback.AddComponent<FeedbackRegistry>();
+        FeedbackRegistry.bars.Clear();
         details.removalFeedbackPrefab.bar = Blank(Make("Bar", new Vector3(0, 1.5f, 0), feedback), "Bar");
         details.removalFeedbackPrefab.zombieFeedback = Blank(Make("Zombie marker", new Vector3(0, 1.5f, 0), feedback), "Zombie marker");
 
@@ -178,5 +180,20 @@ public class Scene
         slide.exit = new Vector3(1200, height, 0);
         banner.SetActive(true);
         return slide;
+    }
+}
+
+/// <summary>
+/// Part of the removal feedback prefab: lists each bar made from it, so the host can find a leader's bar.
+/// </summary>
+public class FeedbackRegistry : MonoBehaviour
+{
+    public static readonly List<RemovalFeedback> bars = new List<RemovalFeedback>();
+
+    public static RemovalFeedback Of(Leader leader) => bars.FindLast(b => b != null && b.leader == leader);
+
+    void Awake()
+    {
+        bars.Add(GetComponent<RemovalFeedback>());
     }
 }
