@@ -424,7 +424,6 @@ public class Leader : MonoBehaviour
 
 		// Next free slot after the oldest one, wrapping round the buffer.
 		int index = (_trailEndIndex + _trailCount) % TRAIL_BUFFER_MAX;
-		_trailBuffer[index] = domino;
 		_trailCount += 1;
 		_trailFront = domino;
 		domino.index = index;
@@ -436,6 +435,8 @@ public class Leader : MonoBehaviour
 		{
 			DespawnTrailDomino();
 		}
+		// Stored after the oldest goes, since with a full buffer both share a slot.
+		_trailBuffer[index] = domino;
 	}
 
 	void DespawnTrailDomino()
