@@ -14,14 +14,15 @@ namespace UnityEngine
     {
         public float volume = 1;
         public int timeSamples;
-        public bool isPlaying;
         // The host's: the last clip asked for and when the scheduled play begins.
         public AudioClip lastClip;
         public double scheduledTime = -1;
 
         public void PlayOneShot(AudioClip clip, float volumeScale = 1) => lastClip = clip;
         public void PlayScheduled(double time) => scheduledTime = time;
-        public void Play() => isPlaying = true;
+        public void Play()
+        {
+        }
 
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume = 1)
         {
@@ -44,13 +45,8 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        public readonly int width;
-        public readonly int height;
-
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite)
         {
-            this.width = width;
-            this.height = height;
         }
     }
 
