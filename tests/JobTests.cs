@@ -255,21 +255,21 @@ public class JobTests
     }
 
     [Fact]
-    public void RoundEnd_RemovesAPlayerIdleForTenSecondsToTheEndAndRefillsZombies()
+    public void RoundEnd_RemovesAPlayerIdleForTenSecondsToTheEndAndRefillsAZombie()
     {
         Run("90");
         Run("1 P1_Action");
         Run("1 P2_Action");
-        Run("1 P3_Action");
         Run("660");
-        Run("150 P2_Horizontal=1 P3_Horizontal=1 P3_Vertical=1");
+        Run("150 P2_Horizontal=1");
         Run("500");
         Assert.Equal(new[] { "P2", "P3", "P4", "P1" }, _scene.game.players.Select(p => p.name));
+        Assert.Equal(Player.PlayerState.playing, Slot(0).state);
+        Assert.Equal(Player.PlayerState.zombie, Slot(1).state);
         Assert.Equal(Player.PlayerState.absent, Slot(3).state);
         Assert.Null(Slot(3).input.name);
         Assert.True(LeaderOf(0).isPlaying && LeaderOf(1).isPlaying);
         Assert.Null(LeaderOf(2));
-        Assert.False(_scene.game.CanEjectPlayer());
     }
 
     [Fact]
