@@ -77,9 +77,7 @@ public static class Program
             var leader = player.leader;
             if (leader != null)
             {
-                var front = leader.GetTrailFront();
-                var trail = front == null ? new List<Domino>() : front.transform.parent.Cast<Transform>()
-                    .Select(t => t.GetComponent<Domino>()).Where(d => d.leader == leader).ToList();
+                var trail = Trail(leader);
                 var status = !leader.isPlaying ? "out" : leader.transform.Find("Pusher").gameObject.activeSelf ? "playing" : "stunned";
                 text += $": {leader.gameObject.name} at {leader.transform.position} {status}, trail " +
                     string.Join(" ", Enum.GetValues<Domino.DominoState>().Select(s => trail.Count(d => d.state == s) + " " + s));
@@ -98,6 +96,13 @@ public static class Program
         output.WriteLine("  menu: " + (scene.menu.menuRoot.activeSelf
             ? "open, " + EventSystem.current.currentSelectedGameObject.name + " selected" : "closed"));
     }
+
+    /// <summary>
+    /// The leader's standing trail dominoes, oldest first.
+    /// </summary>
+    public static List<Domino> Trail(Leader leader) => leader.GetTrailFront() == null ? new List<Domino>() :
+        leader.GetTrailFront().transform.parent.Cast<Transform>().Select(t => t.GetComponent<Domino>())
+            .Where(d => d.leader == leader).OrderBy(d => d.GetInstanceID()).ToList();
 
     static string Banner(UISlide banner) =>
         banner.gameObject.activeSelf && banner.image.sprite != null ? banner.image.sprite.name : "hidden";

@@ -21,9 +21,6 @@ public class JobTests
 
     Leader LeaderOf(int index) => _scene.game.players[index].leader;
 
-    static List<Domino> Trail(Leader leader) => leader.GetTrailFront().transform.parent.Cast<Transform>()
-        .Select(t => t.GetComponent<Domino>()).Where(d => d.leader == leader).OrderBy(d => d.GetInstanceID()).ToList();
-
     static void AssertNear(Vector3 expected, Vector3 actual, float tolerance = 0.01f) =>
         Assert.True((expected - actual).magnitude < tolerance, $"expected {expected}, got {actual}");
 
@@ -116,7 +113,7 @@ public class JobTests
         _scene.leaderPrefab.maxTrailCount = 5;
         Run("90");
         Run("60 P1_Vertical=1");
-        var trail = Trail(LeaderOf(0));
+        var trail = Program.Trail(LeaderOf(0));
         Assert.Equal(5, trail.Count);
         Assert.Equal(8, LeaderOf(0).GetTrailFront().index);
         Assert.All(trail.Zip(trail.Skip(1)), p => Assert.Equal(1, p.Second.transform.position.z - p.First.transform.position.z, 2));
@@ -132,7 +129,7 @@ public class JobTests
         Run("1 P2_Action");
         Run("90");
         Run("25 P2_Vertical=1");
-        var trail = Trail(LeaderOf(0));
+        var trail = Program.Trail(LeaderOf(0));
         var scared = false;
         for (var i = 0; i < 300; i++)
         {
@@ -155,7 +152,7 @@ public class JobTests
         Run("90");
         var leader = LeaderOf(0);
         var front = leader.GetTrailFront();
-        var middle = Trail(leader)[4];
+        var middle = Program.Trail(leader)[4];
         Hit(middle.transform.position + Vector3.up * 0.05f);
         leader.transform.position = front.transform.position + Vector3.up;
         Run("30");

@@ -58,8 +58,7 @@ public class RuleTests
         Run("144 P1_Vertical=-1");
         var leader = _scene.game.players[0].leader;
         var front = leader.GetTrailFront();
-        var trail = front.transform.parent.Cast<Transform>().Select(t => t.GetComponent<Domino>())
-            .Where(d => d.leader == leader).OrderBy(d => d.GetInstanceID()).ToList();
+        var trail = Program.Trail(leader);
         Assert.Equal(32, trail.Count);
         Assert.Equal(Enumerable.Range(0, 32), trail.Select(d => d.index).OrderBy(i => i));
         Assert.Equal((trail[0].index + 31) % 32, front.index);
