@@ -134,17 +134,19 @@ namespace UnityEngine
         public static Camera main => Engine.gameObjects.Where(g => g.activeInHierarchy && g.tag == "MainCamera")
             .Select(g => g.GetComponent<Camera>()).FirstOrDefault(c => c != null && c.enabled);
 
+        float HalfViewTangent => Mathf.Sin(fieldOfView * Mathf.Deg2Rad / 2) / Mathf.Cos(fieldOfView * Mathf.Deg2Rad / 2);
+
         public Vector3 WorldToScreenPoint(Vector3 position)
         {
             var local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
-            var scale = Mathf.Sin(fieldOfView * Mathf.Deg2Rad / 2) / Mathf.Cos(fieldOfView * Mathf.Deg2Rad / 2) * local.z;
+            var scale = HalfViewTangent * local.z;
             return new Vector3((local.x / (scale * aspect) + 1) / 2 * PIXEL_WIDTH, (local.y / scale + 1) / 2 * PIXEL_HEIGHT, local.z);
         }
 
         public Ray ScreenPointToRay(Vector3 position)
         {
-            var tan = Mathf.Sin(fieldOfView * Mathf.Deg2Rad / 2) / Mathf.Cos(fieldOfView * Mathf.Deg2Rad / 2);
-            var local = new Vector3((position.x / PIXEL_WIDTH * 2 - 1) * tan * aspect, (position.y / PIXEL_HEIGHT * 2 - 1) * tan, 1);
+            var local = new Vector3((position.x / PIXEL_WIDTH * 2 - 1) * HalfViewTangent * aspect,
+                (position.y / PIXEL_HEIGHT * 2 - 1) * HalfViewTangent, 1);
             return new Ray(transform.position, transform.rotation * local);
         }
     }
