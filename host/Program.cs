@@ -94,7 +94,7 @@ public static class Program
             "; zoom on " + (scene.zoom.zoomTarget == null ? "nothing" : scene.zoom.zoomTarget.gameObject.name));
         output.WriteLine("  music: " + string.Join(", ", scene.music.layers.Select((l, i) => FormattableString.Invariant($"layer {i} {l.volume:0.00}"))));
         output.WriteLine("  menu: " + (scene.menu.menuRoot.activeSelf
-            ? "open, " + EventSystem.current.currentSelectedGameObject.name + " selected" : "closed"));
+            ? "open, " + (EventSystem.current.currentSelectedGameObject?.name ?? "nothing") + " selected" : "closed"));
     }
 
     /// <summary>

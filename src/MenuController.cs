@@ -74,8 +74,11 @@ public class MenuController : MonoBehaviour
 
 	void UpdateCursor(float step)
 	{
-		// Assumes a button is always selected while the menu is open.
 		GameObject selected = EventSystem.current.currentSelectedGameObject;
+		if (selected == null)
+		{
+			return;
+		}
 		cursor.transform.position = Vector3.Lerp(cursor.transform.position, selected.transform.position, step);
 		if (selected != quitButton.gameObject)
 		{

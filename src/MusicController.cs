@@ -20,7 +20,7 @@ public class MusicController : MonoBehaviour
 		for (int i = 0; i < layers.Length; i++)
 		{
 			layers[i].PlayOneShot(intros[i]);
-			layers[i].PlayScheduled(offset);
+			layers[i].PlayScheduled(AudioSettings.dspTime + offset);
 			layers[i].volume = _targetVolume[i] * masterVolume;
 		}
 

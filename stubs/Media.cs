@@ -10,6 +10,12 @@ namespace UnityEngine
         public float length;
     }
 
+    public static class AudioSettings
+    {
+        // The audio clock runs on in real time, paused or not, and a new scene does not reset it.
+        public static double dspTime { get; internal set; }
+    }
+
     public class AudioSource : Behaviour
     {
         public float volume = 1;

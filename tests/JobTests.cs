@@ -274,7 +274,7 @@ public class JobTests
     {
         var layers = _scene.music.layers;
         Assert.Equal(new float[] { 1, 0 }, layers.Select(l => l.volume));
-        Assert.All(layers, l => Assert.Equal(8, l.scheduledTime));
+        Assert.All(layers, l => Assert.Equal(AudioSettings.dspTime + 8, l.scheduledTime));
         Assert.Same(_scene.music.intros[1], layers[1].lastClip);
         Run("1");
         Run("1");
@@ -293,6 +293,9 @@ public class JobTests
         layers[0].timeSamples = 1234;
         Run("3300");
         Assert.Equal(1234, layers[1].timeSamples);
+
+        var reloaded = Scene.Build();
+        Assert.All(reloaded.music.layers, l => Assert.Equal(AudioSettings.dspTime + 8, l.scheduledTime));
     }
 
     [Fact]
@@ -322,6 +325,12 @@ public class JobTests
             Run(closing);
             Assert.False(menu.menuRoot.activeSelf);
         }
+        Run("1");
+        Run("1 Menu");
+        EventSystem.current.SetSelectedGameObject(null);
+        Run("1");
+        Run("1 Cancel");
+        Assert.False(menu.menuRoot.activeSelf);
         menu.ShowMenu();
         menu.ChangePlayerCount(3);
         Assert.False(menu.menuRoot.activeSelf);
