@@ -199,7 +199,7 @@ public class GameStateManager : MonoBehaviour
 
     void SpawnLeader(Player player, Vector3 position, Quaternion orienation)
     {
-        var leader = (Leader)Instantiate(playerLeaderPrefab, position, orienation);
+        var leader = Instantiate(playerLeaderPrefab, position, orienation);
         leader.player = player;
         player.leader = leader;
         leader.gameObject.name = "Leader " + player.name;

@@ -419,7 +419,7 @@ public class Leader : MonoBehaviour
 		_lastDropTime = Time.time;
 
 		spawnPosition.y += 0.3f;
-		var domino = (Domino)Instantiate(details.dominoPrefab, spawnPosition, orientation);
+		var domino = Instantiate(details.dominoPrefab, spawnPosition, orientation);
 		domino.transform.parent = _trailFolder;
 
 		// Next free slot after the oldest one, wrapping round the buffer.
