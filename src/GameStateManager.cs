@@ -197,9 +197,9 @@ public class GameStateManager : MonoBehaviour
         }
     }
 
-    void SpawnLeader(Player player, Vector3 position, Quaternion orienation)
+    void SpawnLeader(Player player, Vector3 position, Quaternion orientation)
     {
-        var leader = Instantiate(playerLeaderPrefab, position, orienation);
+        var leader = Instantiate(playerLeaderPrefab, position, orientation);
         leader.player = player;
         player.leader = leader;
         leader.gameObject.name = "Leader " + player.name;
@@ -289,9 +289,8 @@ public class GameStateManager : MonoBehaviour
             {
                 // Players who were idle more than 10 seconds before being eliminated are removed
                 // and sent to the end of the list, so the connected players stay at the front.
-                var et = player.leader.GetEliminationTime();
-                var dt = et - player.input.lastActiveTime;
-                if (dt > 10.0f)
+                var idleTime = player.leader.GetEliminationTime() - player.input.lastActiveTime;
+                if (idleTime > 10.0f)
                 {
                     player.state = Player.PlayerState.removed;
                     _removedPlayers.Add(player);

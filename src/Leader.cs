@@ -256,7 +256,7 @@ public class Leader : MonoBehaviour
 		// Two to four bob cycles per second as amplitude goes from 0 to 1.
 		_phase += Time.deltaTime * (2 + 2 * _movementAmplitude) * 2 * Mathf.PI;
 
-		// Play footstap audio.
+		// Play footstep audio.
 		bool wantsToPlayAudio = false;
 		// A step sounds at each half cycle: when phase crosses pi and when it wraps past 2 pi.
 		if(prePhase < Mathf.PI && _phase >= Mathf.PI)
@@ -272,8 +272,8 @@ public class Leader : MonoBehaviour
 		var bounce = Mathf.Cos(_phase);
 		if (_movementAmplitude > 0.05f && wantsToPlayAudio)
 		{
-			float randomVol = _movementAmplitude*_movementAmplitude * 0.1f;
-			_audio.PlayOneShot(details.stepSounds.clips.Random(), randomVol);
+			float volume = _movementAmplitude*_movementAmplitude * 0.1f;
+			_audio.PlayOneShot(details.stepSounds.clips.Random(), volume);
 		}
 
 		var leanAmplitude = Mathf.Sqrt(_movementAmplitude);

@@ -33,9 +33,8 @@ public class ReflectionCamScript : MonoBehaviour
         transform.eulerAngles = Vector3.Scale(t.eulerAngles, new Vector3(-1.0f, 1.0f, -1.0f));
         // The near plane is set to the distance from the mirrored camera to nearEdge, with a floor
         // of 1, so geometry before that edge is left out of the reflection.
-        var to_near = Vector3.Dot(nearEdge - transform.position, transform.forward);
-        toNear = to_near;
-        _camera.nearClipPlane =  Mathf.Max(to_near, 1.0f);
+        toNear = Vector3.Dot(nearEdge - transform.position, transform.forward);
+        _camera.nearClipPlane = Mathf.Max(toNear, 1.0f);
     }
 
     void OnDestroy()
