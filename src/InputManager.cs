@@ -3,13 +3,13 @@ using UnityEngine;
 
 public class InputManager : MonoBehaviour
 {
+    /// <summary>
+    /// The FixedUpdate flags hold a press or release until the next FixedUpdate clears them, so
+    /// physics steps do not miss a press that lasted only one frame.
+    /// </summary>
     [Flags]
     public enum ButtonState : byte
     {
-        /// <summary>
-        /// The FixedUpdate flags hold a press or release until the next FixedUpdate clears them, so
-        /// physics steps do not miss a press that lasted only one frame.
-        /// </summary>
         inactive                    = 0 << 0,
 
         pressed                     = 1 << 0,
@@ -20,13 +20,13 @@ public class InputManager : MonoBehaviour
         upSinceLastFixedUpdate      = 1 << 4,
     }
 
+    /// <summary>
+    /// ButtonID values are used as array indices and turned into axis name suffixes, so each
+    /// button maps to a name like "P1_Action".
+    /// </summary>
     public enum ButtonID
     {
         Action,
-        /// <summary>
-        /// ButtonID values are used as array indices and turned into axis name suffixes, so each
-        /// button maps to a name like "P1_Action".
-        /// </summary>
         Count,  // Count must be last
     }
 
